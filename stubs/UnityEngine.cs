@@ -21,11 +21,11 @@ namespace UnityEngine
         public static readonly Dictionary<string, Action> scenes = new();
         public static string scene;
         public static bool quit;
-        public static GameObject pointed;
         internal static readonly List<GameObject> objects = new();
         internal static bool loading;
         internal static int button = -1;
         private static string _pendingScene;
+        private static GameObject _pointed;
         private static int _frames;
         private static readonly List<Routine> Routines = new();
         private static readonly List<(float at, GameObject target)> Destroys = new();
@@ -51,7 +51,7 @@ namespace UnityEngine
             objects.ToList().ForEach(Kill);
             Routines.Clear();
             Destroys.Clear();
-            pointed = null;
+            _pointed = null;
             _pendingScene = null;
             scene = sceneName;
             loading = true;
@@ -100,9 +100,9 @@ namespace UnityEngine
         // The pointer moves onto target (null: empty space), as Unity's event system and OnMouse messages see it.
         public static void Point(GameObject target)
         {
-            if (pointed == target) return;
-            Pointer(pointed, false);
-            pointed = target;
+            if (_pointed == target) return;
+            Pointer(_pointed, false);
+            _pointed = target;
             Pointer(target, true);
         }
 
@@ -405,7 +405,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
         public void Rotate(Vector3 axis, float angle) => localRotation *= Quaternion.AngleAxis(angle, axis);
@@ -420,7 +419,6 @@ namespace UnityEngine
 
     public record struct Vector3(float x, float y, float z)
     {
-        public static Vector3 zero => default;
         public static Vector3 one => new(1, 1, 1);
         public static Vector3 up => new(0, 1, 0);
         public static Vector3 right => new(1, 0, 0);
@@ -506,10 +504,9 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random _random = new();
-        public static void InitState(int seed) => _random = new System.Random(seed);
-        public static float value => (float)_random.NextDouble();
-        public static int Range(int minInclusive, int maxExclusive) => _random.Next(minInclusive, maxExclusive);
+        private static readonly System.Random Generator = new();
+        public static float value => (float)Generator.NextDouble();
+        public static int Range(int minInclusive, int maxExclusive) => Generator.Next(minInclusive, maxExclusive);
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
     }
 
