@@ -72,8 +72,7 @@ namespace UnityEngine
             Time.deltaTime = FrameTime;
             Time.time = ++_frames * FrameTime;
             button = mouseButton;
-            for (var due = Behaviours.Where(b => !b.started).ToList(); due.Count > 0;
-                 due = Behaviours.Where(b => !b.started).ToList())
+            for (List<MonoBehaviour> due; (due = Behaviours.Where(b => !b.started).ToList()).Count > 0;)
                 foreach (var b in due.Where(b => b.gameObject.activeInHierarchy))
                 {
                     b.started = true;
@@ -153,6 +152,10 @@ namespace UnityEngine
                         yield return o;
         }
 
+        // The behaviours of root and of its children that are active themselves.
+        internal static List<MonoBehaviour> BehavioursUnder(GameObject root) =>
+            Tree(root, true).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList();
+
         internal static void Call(MonoBehaviour behaviour, string message)
         {
             var key = (behaviour.GetType(), message);
@@ -185,7 +188,7 @@ namespace UnityEngine
             added.ForEach(o => o.scene = true);
             objects.AddRange(added);
             if (!loading && root.activeInHierarchy)
-                Tree(root, true).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList().ForEach(Enable);
+                BehavioursUnder(root).ForEach(Enable);
         }
 
         internal static void DestroyLater(GameObject target, float delay) => Destroys.Add((Time.time + delay, target));
@@ -194,8 +197,7 @@ namespace UnityEngine
         {
             if (!target) return;
             if (target.activeInHierarchy)
-                Tree(target, true).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList()
-                    .ForEach(b => Call(b, "OnDisable"));
+                BehavioursUnder(target).ForEach(b => Call(b, "OnDisable"));
             Tree(target, false).ToList().ForEach(Kill);
             target.transform.parent?.children.Remove(target.transform);
         }
@@ -325,7 +327,7 @@ namespace UnityEngine
             var was = activeInHierarchy;
             active = value;
             if (!Live || was == activeInHierarchy) return;
-            foreach (var behaviour in Engine.Tree(this, true).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList())
+            foreach (var behaviour in Engine.BehavioursUnder(this))
                 if (value) Engine.Enable(behaviour);
                 else Engine.Call(behaviour, "OnDisable");
         }
