@@ -246,8 +246,7 @@ public static class Game
             {
                 new() { name = "Money", isMoney = true, amountToChange = 50 },
                 new() { name = "Damage", upgradeStat = Stats.Damage, amountToChange = 2 },
-                new() { name = "Healing", upgradeStat = Stats.Healing, amountToChange = 2 },
-                mimik
+                new() { name = "Healing", upgradeStat = Stats.Healing, amountToChange = 2 }
             }),
             ("gamblingMimik", mimik), ("gamblingOutcomeDisplay", outcome),
             ("gamblingOutComeSpawnPos", Node("Outcome Point", null, 21.8f, 2.5f)));

@@ -240,6 +240,18 @@ public class GameTests
     }
 
     [Fact]
+    public void ChestsDrawEveryConfiguredOutcome()
+    {
+        Win();
+        var last = new GamblingChestSO();
+        Engine.Set(Find<GameManager>(), ("mimikRoomProb", 1f),
+            ("gamblingChestSo", new List<GamblingChestSO> { new(), last }),
+            ("chestsSpawnPoints", Enumerable.Range(0, 30).Select(_ => new GameObject("Chest Point")).ToList()));
+        Play("click Next Room", "wait 0.1");
+        Assert.Contains(Object.FindObjectsOfType<ChestController>(), c => c.gamblingChestSo == last);
+    }
+
+    [Fact]
     public void MimikChestTurnsIntoAMimikToFight()
     {
         var chests = ChestRoom();

@@ -176,7 +176,7 @@ public class GameManager : MonoBehaviour
                 .GetComponent<ChestController>();
             chestControllerClone.gamblingChestSo = i == randomInt
                 ? gamblingMimik
-                : gamblingChestSo[Random.Range(0, gamblingChestSo.Count - 1)];
+                : gamblingChestSo[Random.Range(0, gamblingChestSo.Count)];
         }
     }
 
