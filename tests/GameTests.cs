@@ -51,10 +51,10 @@ public class GameTests
         return player;
     }
 
-    private static ChestController[] ChestRoom()
+    private static ChestController[] ChestRoom(params (string, object)[] settings)
     {
         Win();
-        Engine.Set(Find<GameManager>(), ("mimikRoomProb", 1f));
+        Engine.Set(Find<GameManager>(), [("mimikRoomProb", 1f), ..settings]);
         Play("click Next Room", "wait 3.1");
         return Object.FindObjectsOfType<ChestController>();
     }
@@ -242,13 +242,10 @@ public class GameTests
     [Fact]
     public void ChestsDrawEveryConfiguredOutcome()
     {
-        Win();
         var last = new GamblingChestSO();
-        Engine.Set(Find<GameManager>(), ("mimikRoomProb", 1f),
-            ("gamblingChestSo", new List<GamblingChestSO> { new(), last }),
+        var chests = ChestRoom(("gamblingChestSo", new List<GamblingChestSO> { new(), last }),
             ("chestsSpawnPoints", Enumerable.Range(0, 30).Select(_ => new GameObject("Chest Point")).ToList()));
-        Play("click Next Room", "wait 0.1");
-        Assert.Contains(Object.FindObjectsOfType<ChestController>(), c => c.gamblingChestSo == last);
+        Assert.Contains(chests, c => c.gamblingChestSo == last);
     }
 
     [Fact]
