@@ -45,8 +45,7 @@ public class EnemyController : Character
         }
         else
         {
-            var visuals = _enemyVisuals;
-            visuals[^1].SetActive(true);
+            _enemyVisuals[^1].SetActive(true);
         }
         
         base.Start();
