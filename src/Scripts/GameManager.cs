@@ -124,13 +124,13 @@ public class GameManager : MonoBehaviour
         if (gamblingChestSoTemp.isMimik) return;
         _gamblingOutcome = Instantiate(gamblingOutcomeDisplay, gamblingOutComeSpawnPos.transform.position,
             gamblingOutComeSpawnPos.transform.rotation);
-        var amountOfStatsTmp = _gamblingOutcome.transform.GetChild(0).transform.GetChild(0).GetComponent<TMP_Text>();
-        var amountOfMoneyTmp = _gamblingOutcome.transform.GetChild(0).transform.GetChild(1).GetComponent<TMP_Text>();
-        amountOfStatsTmp.text = gamblingChestSoTemp.isMoney
+        var statNameTmp = _gamblingOutcome.transform.GetChild(0).GetChild(0).GetComponent<TMP_Text>();
+        var amountTmp = _gamblingOutcome.transform.GetChild(0).GetChild(1).GetComponent<TMP_Text>();
+        statNameTmp.text = gamblingChestSoTemp.isMoney
             ? "Money"
             : gamblingChestSoTemp.upgradeStat.ToString();
-        amountOfMoneyTmp.text = "+" + gamblingChestSoTemp.amountToChange.ToString(CultureInfo.CurrentCulture);
-        amountOfMoneyTmp.color = gamblingChestSoTemp.isMoney ? Color.yellow : Color.green;
+        amountTmp.text = "+" + gamblingChestSoTemp.amountToChange.ToString(CultureInfo.CurrentCulture);
+        amountTmp.color = gamblingChestSoTemp.isMoney ? Color.yellow : Color.green;
     }
     
     public void SpawnCards()
